@@ -8,18 +8,12 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
     using Microsoft.CSharp.RuntimeBinder;
     using Extensions;
     using Helpers;
-    using Interop.DriverFprnM45;
     using Resourses;
     using Devices;
     using Exceptions;
     using Data.Device;
     using Data.Device.Results;
     using Data.Device.Tasks;
-    using Dictionary;
-    using Results;
-    using Tasks;
-    using FiscalMode = Structures.FiscalMode;
-    using OperatorMode = Enums.OperatorMode;
 
     // ReSharper disable once ClassNeverInstantiated.Global
 #pragma warning disable S110 // Inheritance tree of classes should not be too deep

@@ -6,13 +6,9 @@ using System.Reflection;
 using System.Text;
 using System.Windows;
 using Resto.Front.Api.DallaTra.Helpers;
-using Resto.Front.Api.DallaTra.ViewModels;
-using Resto.Front.Api.DallaTra.Views;
 using Resto.Front.Api.Data.Device;
 using Resto.Front.Api.Devices;
 using Resto.Front.Api.Exceptions;
-using Resto.Front.Api.DallaTra.Logic;
-using Resto.Front.Api.DallaTra.BelsaViaFPExternalInterfaceModel;
 
 namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
 {

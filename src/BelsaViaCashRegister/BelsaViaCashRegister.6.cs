@@ -1,5 +1,3 @@
-using Resto.Front.Api.Attributes.JetBrains;
-using Resto.Front.Api.Data.Devices;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Devices;
 using Resto.Front.Api.Exceptions;
@@ -7,9 +5,7 @@ using Resto.Front.Api.UI;
 using System.Windows;
 using Resto.Front.Api.DallaTra.Resourses;
 using System.Reflection;
-using Parameter = Resto.Front.Api.Data.Devices.Parameter;
 using System.Globalization;
-using Resto.Front.Api.DallaTra.Data.Devices;
 
 #pragma warning disable 1591
 

@@ -9,13 +9,8 @@ using Resto.Front.Api.Devices;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.UI;
 using Resto.Front.Api.DallaTra.Helpers;
-using Resto.Front.Api.DallaTra.Converters;
 using System.Windows.Controls;
 using System.Windows.Resources;
-using Resto.Front.Api.Data.OpenData;
-using Resto.Front.Api.DallaTra.DriverConversions;
-using Resto.Front.Api.Data.View;
-using Resto.Front.Api.I18n;
 
 namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister {
     sealed partial class BelsaViaCashRegister : ICashRegister {

@@ -4,6 +4,8 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
     using Helpers;
     using Extensions;
     using Resto.Front.Api.Devices;
+    using Resto.Front.Api.Data.Device;
+    using Resto.Front.Api.Data.Device.Settings;
     using Resto.Front.Api.Data.Device.Tasks;
     using Resto.Front.Api.Data.Device.Results;
     using Resto.Front.Api.Data.Security;
@@ -13,6 +15,117 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
 
     internal sealed partial class BelsaViaCashRegister : ICashRegister
     {
+        /// <summary>
+        /// ProgID of the printer's COM driver, activated late-bound in Init().
+        /// </summary>
+        private const string progID = "DriverFprnM45.FprnM45";
+
+        private readonly Guid deviceId;
+        private readonly ILog _log;
+        private CashRegisterSettings cashRegisterSettings;
+        private BelsaViaSettings belsaViaSettings;
+
+        // Connection fields filled by Init() and read by OpenDevice().
+        private int BaudRate;
+        private int Protocol;
+        private bool IsCom;
+        private string ComPort;
+        private string IpAddress;
+        private int IpPort;
+
+        private Type FPType;
+        private dynamic FP;
+
+        private int counterShiftOpen;
+        private bool? shiftOpenOldState;
+
+        public BelsaViaCashRegister(Guid deviceId, CashRegisterSettings settings)
+        {
+            this.deviceId = deviceId;
+            cashRegisterSettings = settings;
+            belsaViaSettings = new BelsaViaSettings(settings);
+            _log = PluginContext.Log;
+        }
+
+        public Guid DeviceId => deviceId;
+
+        public string DeviceName => cashRegisterSettings.FriendlyName;
+
+        public State State { get; private set; }
+
+        private void CheckStarted()
+        {
+            if (State != State.STARTED)
+            {
+                throw new DeviceNotStartedException(Resource.DeviceNotStartedString);
+            }
+        }
+
+        /// <summary>
+        /// Runs one driver call; a false answer is logged with the driver's error and thrown as
+        /// DeviceException, so a refused command never passes silently.
+        /// </summary>
+        private void ExecuteCommand(Func<bool> command)
+        {
+            if (command())
+            {
+                return;
+            }
+            _log.Error($"{nameof(ExecuteCommand)} :: Error code - {(int)FP.LastError}, Error text - {FP.LastErrorText}");
+            _log.Error($"{nameof(ExecuteCommand)} :: ErrorEx code - {(int)FP.LastErrorEx}, ErrorEx text - {FP.LastErrorExText}");
+            throw new DeviceException((string)FP.LastErrorText);
+        }
+
+        /// <summary>
+        /// A command that is a document of its own (reports, cash in/out, duplicate, periodic report).
+        /// </summary>
+        private void NonFiscalCommand(Func<bool> command)
+        {
+            ExecuteCommand(command);
+        }
+
+        /// <summary>
+        /// Opens the fiscal receipt: 0 for a sale, 1 for a refund or cancellation. The cashier's name
+        /// goes to the printer only while the PrintCashierName setting is on.
+        /// </summary>
+        private void BeginFiscalOperation(int operationType, string cashierName)
+        {
+            var cashier = belsaViaSettings.PrintCashierName?.Value == true ? cashierName : string.Empty;
+            ExecuteCommand(() => FP.beginFiscalReceipt(operationType, cashier));
+        }
+
+        private void EndFiscalOperation()
+        {
+            ExecuteCommand(() => FP.endFiscalReceipt());
+        }
+
+        private void BeginNonFiscalOperation()
+        {
+            ExecuteCommand(() => FP.beginNonFiscalReceipt());
+        }
+
+        private void EndNonFiscalOperation()
+        {
+            ExecuteCommand(() => FP.endNonFiscalReceipt());
+        }
+
+        /// <summary>
+        /// Prints the cheque's text before or after the sale; nothing for a missing document or None.
+        /// </summary>
+        private void PrintNonFiscalData(ChequeTask chequeTask, BelsaViaTypes.PrintReceiptType printReceiptType)
+        {
+            var document = printReceiptType switch
+            {
+                BelsaViaTypes.PrintReceiptType.TextBeforeCheque => chequeTask.TextBeforeCheque,
+                BelsaViaTypes.PrintReceiptType.TextAfterCheque => chequeTask.TextAfterCheque,
+                _ => null,
+            };
+            if (document?.Markup != null)
+            {
+                PrintNonFiscalData(document.Markup);
+            }
+        }
+
         private void PrintNonFiscalData(XElement data)
         {
             _log.StartMethod();

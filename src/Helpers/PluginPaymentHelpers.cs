@@ -11,6 +11,8 @@ using System.Xml.Linq;
 
 namespace Resto.Front.Api.DallaTra.Helpers
 {
+    using PaymentCard = Models.PaymentCard;
+
     /// <summary>
     /// Builds card payment details for an order, either from JSON stored with the payment or from
     /// labelled lines of a printed receipt slip.
