@@ -164,7 +164,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
 
             // The inner Format builds a template such as "Name :: Device: {0} ({1})." and
             // InfoFormat then fills in the device name and id.
-            PluginContext.Log.InfoFormat(String.Format("{0} :: Device: {1} ({2}).", mb.Name, 0, 1), DeviceName,
+            PluginContext.Log.InfoFormat(String.Format("{0} :: Device: {1} ({2}).", mb.Name, "{0}", "{1}"), DeviceName,
                 deviceId);
                 
         }
@@ -173,7 +173,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
         {
             var mb = System.Reflection.MethodBase.GetCurrentMethod();
 
-            PluginContext.Log.InfoFormat(String.Format("{0} :: Device: {1} ({2}).", mb.Name, 0, 1), DeviceName,
+            PluginContext.Log.InfoFormat(String.Format("{0} :: Device: {1} ({2}).", mb.Name, "{0}", "{1}"), DeviceName,
                 deviceId);
         }
 
@@ -219,13 +219,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                             mb.Name, DeviceName,
                             deviceId));
 
-                        // The date-selection window runs on its own thread, and this call blocks
-                        // until that thread ends, so the result below is read only after the
-                        // window is closed.
-                        PluginStartWindowHelpers.StartWindow();
-                        PluginStartWindowHelpers.ThreadJoin();
-
-                        var dataForReport = PluginStartWindowHelpers.GetResult();
+                        var dataForReport = GetPeriodForReport();
                         // A null result or an empty Item2 means the user gave no usable period,
                         // and the call returns an "Error" entry instead of printing.
                         if (dataForReport == null || 
@@ -278,11 +272,26 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
             return result;
         }
 
+        /// <summary>
+        /// Kept out of DirectIo, so that DirectIo itself names no window type: a runtime without WPF
+        /// still runs its other commands.
+        /// </summary>
+        private static Tuple<int, string, string> GetPeriodForReport()
+        {
+            // The date-selection window runs on its own thread, and this call blocks
+            // until that thread ends, so the result below is read only after the
+            // window is closed.
+            PluginStartWindowHelpers.StartWindow();
+            PluginStartWindowHelpers.ThreadJoin();
+
+            return PluginStartWindowHelpers.GetResult();
+        }
+
         public CashRegisterResult DoBillCheque(BillTask billTask, UI.IViewManager viewManager)
         {
             var mb = System.Reflection.MethodBase.GetCurrentMethod();
 
-            PluginContext.Log.InfoFormat(String.Format("{0} :: Device: {1} ({2}).", mb.Name, 0, 1), DeviceName,
+            PluginContext.Log.InfoFormat(String.Format("{0} :: Device: {1} ({2}).", mb.Name, "{0}", "{1}"), DeviceName,
                 deviceId);
 
             return GetCashRegisterData();
