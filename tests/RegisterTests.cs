@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using Resto.Front.Api.Data.Device;
 using Resto.Front.Api.Data.Device.Tasks;
@@ -184,6 +185,18 @@ namespace BelsaVia.Tests
         }
 
         [Fact]
+        public void Connection_ByTcpIp_OpensTheAddressAndPort_AndAnEmptyAddressIsNotStarted()
+        {
+            var (register, printer) = StartedRegister(Settings(connection: "TCP/IP", ipAddress: "localhost"));
+
+            register.OpenDrawer(null, null);
+
+            Assert.Equal("DRAWER", printer.Journal.Single());
+            var error = Assert.Throws<TargetInvocationException>(() => StartedRegister(Settings(connection: "TCP/IP")));
+            Assert.IsType<DeviceNotStartedException>(error.InnerException);
+        }
+
+        [Fact]
         public void Stop_ClosesThePortAndStopsTheDriver()
         {
             var (register, printer) = StartedRegister();
@@ -192,6 +205,8 @@ namespace BelsaVia.Tests
 
             Assert.False(printer.openCashDrawer());
             Assert.Equal("Port not open", printer.LastErrorText);
+            Assert.False(printer.openPort("COM3", 2));
+            Assert.Equal("Driver not started", printer.LastErrorText);
         }
     }
 }

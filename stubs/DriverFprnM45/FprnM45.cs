@@ -39,7 +39,7 @@ namespace Interop.DriverFprnM45
 
         public bool stop()
         {
-            started = portOpen = false;
+            started = false;
             return Done();
         }
 
