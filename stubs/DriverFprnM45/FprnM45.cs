@@ -140,9 +140,9 @@ namespace Interop.DriverFprnM45
             return Print($"CASH {Text(sum)}");
         }
 
-        public bool printXReport() => Idle() && Print($"X REPORT shift {SmenNum} cash {CASH}");
+        public bool printXReport() => Idle() && Print($"X REPORT shift {SmenNum} cash {Text((double)CASH)}");
 
-        public bool printZReport() => Idle() && Print($"Z REPORT shift {SmenNum++} cash {CASH}");
+        public bool printZReport() => Idle() && Print($"Z REPORT shift {SmenNum++} cash {Text((double)CASH)}");
 
         public bool printDuplicateReceipt() =>
             Idle() && (LastReceiptNum > 0 ? Print($"DUPLICATE #{LastReceiptNum}") : Fail(6, "No receipt to repeat"));
