@@ -40,10 +40,7 @@ namespace Resto.Front.Api
         private void Write(string level, string message)
         {
             var entry = level + " " + message;
-            lock (Entries)
-            {
-                Entries.Add(entry);
-            }
+            Entries.Add(entry);
             Console.WriteLine(entry);
         }
     }
@@ -111,9 +108,9 @@ namespace Resto.Front.Api.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class PluginLicenseModuleIdAttribute : Attribute
     {
-        public PluginLicenseModuleIdAttribute(int moduleId) => ModuleId = moduleId;
-
-        public int ModuleId { get; }
+        public PluginLicenseModuleIdAttribute(int moduleId)
+        {
+        }
     }
 }
 
@@ -142,9 +139,7 @@ namespace Resto.Front.Api.Exceptions
 
     public class PaymentActionFailedException : Exception
     {
-        public PaymentActionFailedException(string message, bool canRetry) : base(message) => CanRetry = canRetry;
-
-        public bool CanRetry { get; }
+        public PaymentActionFailedException(string message, bool canRetry) : base(message) { }
     }
 }
 
