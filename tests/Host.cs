@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Dynamic;
 using System.Globalization;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using Interop.DriverFprnM45;
 using Resto.Front.Api;
@@ -61,17 +63,43 @@ namespace BelsaVia.Tests
         /// A register from the factory, started as far as this machine goes (the driver's activation fails), then handed
         /// the driver stand-in where the activated driver would stand, connected by its own OpenDevice and set STARTED.
         /// </summary>
-        protected static (ICashRegister Register, FprnM45 Printer) StartedRegister(CashRegisterSettings settings = null)
+        protected static (ICashRegister Register, FprnM45 Printer) StartedRegister(CashRegisterSettings settings = null, FailingDriver driver = null)
         {
             var register = (Register)new BelsaViaFactory().Create(Guid.NewGuid(), settings ?? Settings());
             register.Start();
-            var printer = new FprnM45();
-            typeof(Register).GetField("FP", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(register, printer);
+            var printer = driver?.Printer ?? new FprnM45();
+            typeof(Register).GetField("FP", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(register, (object)driver ?? printer);
             typeof(Register).GetMethod("OpenDevice", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(register, null);
             typeof(Register).GetProperty("State").SetValue(register, State.STARTED);
             return (register, printer);
         }
 
         protected static Document Document(params object[] lines) => new Document { Markup = new XElement("doc", lines) };
+    }
+
+    /// <summary>
+    /// The driver stand-in with one command that fails: it answers false, or throws as the driver of a printer that has
+    /// gone away. Every other command and property reaches the stand-in.
+    /// </summary>
+    public class FailingDriver : DynamicObject
+    {
+        public readonly FprnM45 Printer = new FprnM45();
+        private readonly string command;
+        private readonly bool throws;
+
+        public FailingDriver(string command, bool throws = false) => (this.command, this.throws) = (command, throws);
+
+        public override bool TryInvokeMember(InvokeMemberBinder binder, object[] args, out object result)
+        {
+            if (binder.Name == command && throws) throw new COMException("The device does not answer");
+            result = binder.Name == command ? false : typeof(FprnM45).GetMethod(binder.Name).Invoke(Printer, args);
+            return true;
+        }
+
+        public override bool TryGetMember(GetMemberBinder binder, out object result)
+        {
+            result = typeof(FprnM45).GetProperty(binder.Name).GetValue(Printer);
+            return true;
+        }
     }
 }

@@ -76,7 +76,8 @@ namespace BelsaVia.Tests
         [Fact]
         public void Start_FailsWhenTheDriverCannotBeActivated_AndStops()
         {
-            var register = new BelsaViaFactory().Create(Guid.NewGuid(), Settings());
+            var factory = new BelsaViaFactory();
+            var register = factory.Create(Guid.NewGuid(), (CashRegisterSettings)factory.DefaultDeviceSettings);
             Log.Entries.Clear();
 
             register.Start();

@@ -15,7 +15,7 @@ namespace BelsaVia.Tests
         private const string Separator = "TEXT ------------------------------";
 
         [Fact]
-        public void Cheque_PrintsTextBefore_Lines_Totals_Prepayment_Cards_TextAfter_ThenCloses()
+        public void Cheque_PrintsTextBefore_Lines_Totals_Prepayment_Cards_TextAfter_ThenCloses_AndARefusedCashTotalThrows()
         {
             var (register, printer) = StartedRegister();
             var task = new ChequeTask
@@ -39,6 +39,8 @@ namespace BelsaVia.Tests
                 Separator, "TEXT Thank you", "CLOSE #1 total 60",
             }, printer.Journal);
             Assert.Equal((1, 20m), (result.DocumentNumber, result.CashSum));
+            var (refusing, _) = StartedRegister(driver: new FailingDriver("printRecTotal"));
+            Assert.Throws<DeviceException>(() => refusing.DoCheque(new ChequeTask { CashPayments = { new ChequeCashPayment { Sum = 5 } } }, null, null, null));
         }
 
         [Theory]
@@ -98,7 +100,7 @@ namespace BelsaVia.Tests
         }
 
         [Fact]
-        public void PrintText_PrintsEachLineInADocument_StrippingLeadingTags_AndDroppingBlankLines()
+        public void PrintText_PrintsEachLineInADocument_StrippingLeadingTags_AndDroppingBlankLines_AndClosesItWhenALineIsRefused()
         {
             var (register, printer) = StartedRegister();
             var document = Document(new XElement("f1", "Big"), new XElement("barcode", new XAttribute("data", "123"), "123"),
@@ -108,6 +110,9 @@ namespace BelsaVia.Tests
 
             Assert.Equal(new[] { "OPEN TEXT", "TEXT Big", "TEXT 123", "TEXT plain text", "TEXT next", "TEXT <f0 x=\"a b\">raw</f0>", "CLOSE TEXT" },
                 printer.Journal);
+            var (refusing, refusingPrinter) = StartedRegister(driver: new FailingDriver("printText"));
+            Assert.Throws<DeviceException>(() => refusing.PrintText(new PrintTextTask { Document = document }, null, null));
+            Assert.Equal("CLOSE TEXT", refusingPrinter.Journal.Last());
         }
 
         [Fact]
@@ -197,16 +202,23 @@ namespace BelsaVia.Tests
         }
 
         [Fact]
-        public void Stop_ClosesThePortAndStopsTheDriver()
+        public void Stop_ClosesThePortAndStopsTheDriver_AFailedStartStaysFailed_AndADriverThatThrowsEndsInError()
         {
             var (register, printer) = StartedRegister();
 
             register.Stop();
 
+            Assert.Equal(State.STOPPED, register.GetDeviceInfo().State);
             Assert.False(printer.openCashDrawer());
             Assert.Equal("Port not open", printer.LastErrorText);
             Assert.False(printer.openPort("COM3", 2));
             Assert.Equal("Driver not started", printer.LastErrorText);
+            register.Start();
+            Assert.Equal(State.FAILED, register.GetDeviceInfo().State);
+
+            var (unanswered, _) = StartedRegister(driver: new FailingDriver("closePort", throws: true));
+            unanswered.Stop();
+            Assert.Equal(State.Error, unanswered.GetDeviceInfo().State);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
             {
                 // ReSharper disable once CSharpWarnings::CS0618
                 var sum = (double)chequeCashPayment.Sum;
-                FP.printRecTotal(sum, 0);
+                ExecuteCommand(() => FP.printRecTotal(sum, 0));
                 _log.DebugInfo($"FP.printRecTotal(\"{sum}\", \"0\")");
             }
 

@@ -56,77 +56,83 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister {
             // printed.
             var lines = task.Document.ToString().Split(new[] { '\n', '\r' });
 
-            foreach (var line in lines) {
-                if (String.IsNullOrEmpty(line))
-                    continue;
+            try {
+                foreach (var line in lines) {
+                    if (String.IsNullOrEmpty(line))
+                        continue;
 
-                // Built per line; a tag that repeats the same attribute name makes Add throw,
-                // which aborts printing with the non-fiscal operation still open.
-                var tagAttributes = new Dictionary<string, string>(3);
+                    // Built per line; a tag that repeats the same attribute name makes Add throw,
+                    // which aborts printing.
+                    var tagAttributes = new Dictionary<string, string>(3);
 
-                // Matches one leading tag with up to three attributes in a fixed order, optional
-                // self-closing slash, and an optional matching closing tag; attribute values must
-                // be word characters only, so a value with spaces or dashes makes the whole match
-                // fail and the raw line is printed with its tags.
-                var r = new Regex(@"^<(?<tag>\w+)(?:\s*(?<attribute1>\w+)=""(?<attributeValue1>\w*)"")?(?:\s*(?<attribute2>\w+)=""(?<attributeValue2>\w*)"")?(?:\s*(?<attribute3>\w+)=""(?<attributeValue3>\w*)"")?\s*/?>(?<line>.*?)(?:</\k<tag>>)?$");
-                var m = r.Match(line);
+                    // Matches one leading tag with up to three attributes in a fixed order, optional
+                    // self-closing slash, and an optional matching closing tag; attribute values must
+                    // be word characters only, so a value with spaces or dashes makes the whole match
+                    // fail and the raw line is printed with its tags.
+                    var r = new Regex(@"^<(?<tag>\w+)(?:\s*(?<attribute1>\w+)=""(?<attributeValue1>\w*)"")?(?:\s*(?<attribute2>\w+)=""(?<attributeValue2>\w*)"")?(?:\s*(?<attribute3>\w+)=""(?<attributeValue3>\w*)"")?\s*/?>(?<line>.*?)(?:</\k<tag>>)?$");
+                    var m = r.Match(line);
 
-                if (m.Success) {
-                    if (m.Groups["attribute1"].Success)
-                        tagAttributes.Add(m.Groups["attribute1"].Value, m.Groups["attributeValue1"].Value);
+                    if (m.Success) {
+                        if (m.Groups["attribute1"].Success)
+                            tagAttributes.Add(m.Groups["attribute1"].Value, m.Groups["attributeValue1"].Value);
 
-                    if (m.Groups["attribute2"].Success)
-                        tagAttributes.Add(m.Groups["attribute2"].Value, m.Groups["attributeValue2"].Value);
+                        if (m.Groups["attribute2"].Success)
+                            tagAttributes.Add(m.Groups["attribute2"].Value, m.Groups["attributeValue2"].Value);
 
-                    if (m.Groups["attribute3"].Success)
-                        tagAttributes.Add(m.Groups["attribute3"].Value, m.Groups["attributeValue3"].Value);
+                        if (m.Groups["attribute3"].Success)
+                            tagAttributes.Add(m.Groups["attribute3"].Value, m.Groups["attributeValue3"].Value);
 
-                    var lineText = m.Groups["line"].Value;
+                        var lineText = m.Groups["line"].Value;
 
-                    switch (m.Groups["tag"].Value.ToLower()) {
-                        case "pagecut":
-                            break;
-                        case "papercut":
-                            break;
-                        case "bell":
-                            break;
-                        case "barcode":
-                            // The barcode data is looked up but only the inner text is sent to the
-                            // printer as plain text.
-                            if (!tagAttributes.TryGetValue("data", out var barcodeText))
-                                barcodeText = lineText;
+                        switch (m.Groups["tag"].Value.ToLower()) {
+                            case "pagecut":
+                                break;
+                            case "papercut":
+                                break;
+                            case "bell":
+                                break;
+                            case "barcode":
+                                // The barcode data, or the inner text without it, is sent to the printer
+                                // as plain text.
+                                if (!tagAttributes.TryGetValue("data", out var barcodeText))
+                                    barcodeText = lineText;
 
-                            ExecuteCommand(() => { return FP.printText(lineText); });
-                            break;
-                        case "qrcode":
-                            ExecuteCommand(() => { return FP.printText(lineText); });
-                            break;
-                        case "logo":
-                            var logoText = lineText;
-                            // As with barcode, the resolved value is not used; the inner text is
-                            // printed.
-                            if (!tagAttributes.TryGetValue("data", out logoText))
-                                logoText = lineText;
-                            ExecuteCommand(() => { return FP.printText(lineText); });
-                            break;
-                        // Any unknown tag falls through here, so its inner text is printed and the
-                        // tag itself is dropped.
-                        case "f0":
-                        case "f1":
-                        case "f2":      // Не используем, так как ПТК работает в одном шрифте
-                        default:
-                            ExecuteCommand(() => { return FP.printText(lineText); });
-                            break;
+                                ExecuteCommand(() => { return FP.printText(barcodeText); });
+                                break;
+                            case "qrcode":
+                                ExecuteCommand(() => { return FP.printText(lineText); });
+                                break;
+                            case "logo":
+                                var logoText = lineText;
+                                // As with barcode, the resolved value is not used; the inner text is
+                                // printed.
+                                if (!tagAttributes.TryGetValue("data", out logoText))
+                                    logoText = lineText;
+                                ExecuteCommand(() => { return FP.printText(lineText); });
+                                break;
+                            // Any unknown tag falls through here, so its inner text is printed and the
+                            // tag itself is dropped.
+                            case "f0":
+                            case "f1":
+                            case "f2":      // Не используем, так как ПТК работает в одном шрифте
+                            default:
+                                ExecuteCommand(() => { return FP.printText(lineText); });
+                                break;
+                        }
+                    } else {
+                        // Lines that do not start with a recognised tag are printed exactly as they
+                        // arrived.
+                        ExecuteCommand(() => { return FP.printText(line); });
                     }
-                } else {
-                    // Lines that do not start with a recognised tag are printed exactly as they
-                    // arrived.
-                    ExecuteCommand(() => { return FP.printText(line); });
                 }
+            } catch {
+                // A failed line still closes the document before the failure goes on, so the
+                // printer is not left inside it; the failure is the one reported.
+                FP.endNonFiscalReceipt();
+                throw;
             }
 
-            // Runs only if every line printed without throwing; an exception above leaves the
-            // non-fiscal operation unclosed.
+            // Runs only if every line printed without throwing.
             EndNonFiscalOperation();
 
             // The result reflects the register's counters after the text was printed.

@@ -58,8 +58,9 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                     PluginContext.Log.Error($@"{MethodBase.GetCurrentMethod().Name} :: ErrorEx code - {(int)FP.LastErrorEx}, ErrorEx text - {FP.LastErrorExText}");
                 }
                 PluginContext.Log.Error(exc.Message);
-                State = State.FAILED;
+                // Stop sets its own state, so FAILED is set after it.
                 Stop();
+                State = State.FAILED;
             }
             catch (Exception e)
             {
@@ -70,19 +71,18 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                     PluginContext.Log.Error($@"{MethodBase.GetCurrentMethod().Name} :: ErrorEx code - {(int)FP.LastErrorEx}, ErrorEx text - {FP.LastErrorExText}");
                 }
                 PluginContext.Log.Error(e.Message);
-                State = State.FAILED;
                 Stop();
+                State = State.FAILED;
             }
         }
 
         private void Init()
         {
-            // FirstOrDefault() is dereferenced without '?.', so a list with no default entry
-            // throws NullReferenceException; a failed parse leaves BaudRate at 0.
-            int.TryParse(belsaViaSettings.BelsaViaCOMBaudRate.Values?.Where(x => x.IsDefault).FirstOrDefault().Name, out BaudRate);
+            // A list with no default entry, or a failed parse, leaves BaudRate at 0.
+            int.TryParse(belsaViaSettings.BelsaViaCOMBaudRate.Values?.Where(x => x.IsDefault).FirstOrDefault()?.Name, out BaudRate);
             // With no default entry the "100" fallback is parsed, giving Protocol = 100.
             int.TryParse(belsaViaSettings.BelsaViaProtocols.Values?.Where(x => x.IsDefault).FirstOrDefault()?.Name ?? "100", out Protocol); //если протокол в настройках не выбран, то назначаем протоколу ККМ АРМАТА значение по умолчанию, равное 100 
-            IsCom = belsaViaSettings.DeviceConnectionChoiceSetting.Values?.Where(x => x.IsDefault).FirstOrDefault().Name == @"COM" ? true : false;
+            IsCom = belsaViaSettings.DeviceConnectionChoiceSetting.Values?.Where(x => x.IsDefault).FirstOrDefault()?.Name == @"COM" ? true : false;
             ComPort = (@"COM" + belsaViaSettings.ComPortSetting.Value);
             IpAddress = belsaViaSettings.BelsaViaIPAddress.Value;
             // A missing IP port becomes 0.

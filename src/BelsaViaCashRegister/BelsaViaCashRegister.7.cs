@@ -15,9 +15,9 @@ using System.Windows.Resources;
 namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister {
     sealed partial class BelsaViaCashRegister : ICashRegister {
         /// <summary>
-        /// Shuts the device down by closing the port and then stopping the driver. When FP is null
-        /// nothing is closed and State is left unchanged. Any failure sets State to Error after the
-        /// driver's error codes are logged.
+        /// Shuts the device down by closing the port and then stopping the driver, and sets State to
+        /// STOPPED. When FP is null nothing is closed and State is left unchanged. Any failure sets
+        /// State to Error after the driver's error codes are logged and tries once more.
         /// </summary>
         public void Stop() {
             PluginHelpers.Debug(PluginContext.Log, MethodBase.GetCurrentMethod().Name + " :: started.");
@@ -28,7 +28,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister {
                     FP.closePort();
                     FP.stop();
                     PluginContext.Log.Info(String.Format("{0} :: Device: {1} ({2}) was stopped", MethodBase.GetCurrentMethod().Name, DeviceName, deviceId));
-                    State = Data.Device.State.Connected;
+                    State = Data.Device.State.STOPPED;
                 }
             }
             catch (DeviceException e) {
@@ -41,6 +41,8 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister {
                 PluginContext.Log.Error(String.Format("{0} :: ErrorEx code - {1}, ErrorEx text - {2}", MethodBase.GetCurrentMethod().Name, (int)FP.LastErrorEx, FP.LastErrorExText));
                 // The empty-string fallback keeps a null message from reaching the log.
                 PluginContext.Log.Error(e.Message ?? "");
+                // One retry only: when it fails too, State is Error already and Stop ends here.
+                if (State == Data.Device.State.Error) return;
                 State = Data.Device.State.Error;
                 Stop();
             }
@@ -49,6 +51,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister {
                 PluginContext.Log.Error(String.Format("{0} :: Error code - {1}, Error text - {2}", MethodBase.GetCurrentMethod().Name, (int)FP.LastError, FP.LastErrorText));
                 PluginContext.Log.Error(String.Format("{0} :: ErrorEx code - {1}, ErrorEx text - {2}", MethodBase.GetCurrentMethod().Name, (int)FP.LastErrorEx, FP.LastErrorExText));
                 PluginContext.Log.Error(e.Message ?? "");
+                if (State == Data.Device.State.Error) return;
                 State = Data.Device.State.Error;
                 Stop();
             }

@@ -56,6 +56,7 @@ namespace Resto.Front.Api.Data.Device
         STARTED,
         ERROR,
         FAILED,
+        STOPPED,
         Error,
     }
 }
