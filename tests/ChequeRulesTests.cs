@@ -53,13 +53,15 @@ namespace BelsaVia.Tests
         }
 
         [Fact]
-        public void SaleLines_WithoutSumOrPriceAreSkipped_AndOneWithoutTaxThrows()
+        public void SaleLines_WithoutSumOrPriceAreSkipped_AndOneWithoutOrWithAnUnknownTaxThrows()
         {
-            var journal = PrintCheque(new ChequeTask { Sales = { Sale("Free", sum: 0, taxId: null), Sale("NoPrice", price: 0), Sale("Bread", taxId: "x") } });
+            var journal = PrintCheque(new ChequeTask { Sales = { Sale("Free", sum: 0, taxId: null), Sale("NoPrice", price: 0), Sale("Bread", taxId: "2") } });
 
-            Assert.Equal("ITEM Bread 10 x 1 tax 0 adj 0/0% = 10", journal.Single(record => record.StartsWith("ITEM")));
+            Assert.Equal("ITEM Bread 10 x 1 tax 2 adj 0/0% = 10", journal.Single(record => record.StartsWith("ITEM")));
             var error = Assert.Throws<DeviceException>(() => PrintCheque(new ChequeTask { Sales = { Sale("Water", taxId: "") } }));
             Assert.Equal("Unknown tax rate: Water", error.Message);
+            error = Assert.Throws<DeviceException>(() => PrintCheque(new ChequeTask { Sales = { Sale("Milk", taxId: "x") } }));
+            Assert.Equal("Unknown tax rate: Milk", error.Message);
         }
 
         [Fact]
@@ -81,12 +83,14 @@ namespace BelsaVia.Tests
             Assert.Equal("CARD 40 acquirer A1 terminal T1 commission 1.5 operation Sale card 4111 system VISA auth 777 rrn R9", journal[1]);
         }
 
-        [Fact]
-        public void ExpirenzaCard_ReadsItsDetailsFromTheSlipPrintedAfterTheCheque()
+        [Theory]
+        [InlineData("12.50")]
+        [InlineData("12,50")]
+        public void ExpirenzaCard_ReadsItsDetailsFromTheSlipPrintedAfterTheCheque(string commission)
         {
             var order = AddOrder();
             order.Payments = new[] { new Payment { Type = new PaymentType { Name = "Expirenza" }, AdditionalData = "slip" } };
-            var slip = Document(new XElement("f0", "Термінал № T-7"), new XElement("f0", "Комісія: 12.50 UAH"), new XElement("f1", "RRN: 0042"));
+            var slip = Document(new XElement("f0", "Термінал № T-7"), new XElement("f0", $"Комісія: {commission} UAH"), new XElement("f1", "RRN: 0042"));
 
             var journal = PrintCheque(new ChequeTask { OrderId = order.Id, CardPayments = { new ChequeCardPayment { Name = "Expirenza", Sum = 25 } }, TextAfterCheque = slip }, "Expirenza");
 
@@ -120,7 +124,7 @@ namespace BelsaVia.Tests
         }
 
         [Fact]
-        public void CompoundItem_PrimaryGetsItsMarkedAndTheCommonModifiers_SecondaryOnlyItsOwn()
+        public void CompoundItem_PrimaryGetsItsMarkedAndTheMarkedCommonModifiers_SecondaryOnlyItsOwn()
         {
             var (halfA, halfB, sauce, cheese, box) = (Sale("HalfA"), Sale("HalfB"), Sale("Sauce", sum: 0), Sale("Cheese", sum: 0), Sale("Box", sum: 0));
             (sauce.CommodityMark, cheese.CommodityMark, box.CommodityMark) = ("SAUCE", "CHEESE", "BOX");
@@ -129,12 +133,13 @@ namespace BelsaVia.Tests
             {
                 PrimaryComponent = new OrderCompoundItemComponent { Product = new Product { Id = halfA.ProductId }, Modifiers = new[] { Modifier(sauce, true) } },
                 SecondaryComponent = new OrderCompoundItemComponent { Product = new Product { Id = halfB.ProductId }, Modifiers = new[] { Modifier(cheese, true) } },
-                CommonModifiers = new[] { Modifier(box, false) },
+                CommonModifiers = new[] { Modifier(box, true), Modifier(cheese, false) },
             });
 
             var journal = PrintCheque(new ChequeTask { OrderId = order.Id, Sales = { halfA, halfB, sauce, cheese, box } });
 
             Assert.Equal(new[] { "A SAUCE", "A BOX" }, journal.Skip(1).Take(2));
+            Assert.StartsWith("ITEM HalfA", journal[3]);
             Assert.Equal("A CHEESE", journal[4]);
         }
 

@@ -342,9 +342,11 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                     // still goes out for a sale whose Price later turns out to be null or zero.
                     PluginUkraineChequeSaleDataHelpers.PrintSaleData((dynamic)FP, sale, ChequeTaskOrderId, sales);
                 }
-                // If TaxId is not a number, TryParse leaves saleTaxId at 0, and the item is sent
-                // with tax index 0 instead of failing.
-                int.TryParse(sale.TaxId, out var saleTaxId);
+                // A TaxId that is not a number is an unknown tax rate as well.
+                if (!int.TryParse(sale.TaxId, out var saleTaxId))
+                {
+                    throw new DeviceException(Resource.UnknownTaxRateString, sale.Name);
+                }
                 GetDiscounts(sale, out var discountSum, out var discountPercent);
                 // The price check comes after the discount lookup, so discounts are computed even
                 // for positions that are then skipped.

@@ -57,9 +57,9 @@ namespace Resto.Front.Api.DallaTra.Helpers
             var primaryComponent = compoundItem.PrimaryComponent;
 
             var mod = primaryComponent.Modifiers
+                .Concat(compoundItem.CommonModifiers)
                 .Where(x => x.Product.OuterEconomicActivityNomenclatureCode != null &&
                             x.Product.OuterEconomicActivityNomenclatureCode.IsMarked)
-                .Concat(compoundItem.CommonModifiers)
                 .SelectMany(CreateModifier)
                 .ToList();
             return CreateItem(primaryComponent.Product.Id, mod);

@@ -103,13 +103,13 @@ namespace Resto.Front.Api.DallaTra.Helpers
         }
 
         /// <summary>
-        /// Keeps digits and dots only, so "12.50 UAH" gives 12.5; a comma separator is dropped,
-        /// making "12,50" read as 1250. Unparseable text gives 0.
+        /// Keeps digits and dots only, a comma separator read as a dot, so "12.50 UAH" and "12,50"
+        /// give 12.5. Unparseable text gives 0.
         /// </summary>
         private static double TryGetValue(string com)
         {
             var digits = new List<char>();
-            digits.AddRange(com.Where(c => char.IsDigit(c) || c == '.'));
+            digits.AddRange(com.Replace(',', '.').Where(c => char.IsDigit(c) || c == '.'));
             var digit = new string(digits.ToArray());
             // A label such as "комісія: 5 грн." leaves "5." whose trailing dot is removed before
             // parsing.
