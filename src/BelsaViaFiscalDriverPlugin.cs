@@ -14,6 +14,8 @@ namespace Resto.Front.Api.DallaTra
     public class BelsaViaFiscalDriverPlugin : IFrontPlugin
     {
         readonly List<IDisposable> subscriptions;
+        // Set once this plug-in has started the WPF application; only that one is shut down.
+        static bool uiDispatcherStarted;
 
         /// <summary>
         /// Registers the factory and follows culture changes. On a license or registration failure
@@ -55,8 +57,8 @@ namespace Resto.Front.Api.DallaTra
         }
 
         /// <summary>
-        /// Ends the registration and the culture subscription, then asks the UI dispatcher to shut
-        /// down.
+        /// Ends the registration and the culture subscription, then asks the UI dispatcher that the
+        /// plug-in started to shut down.
         /// </summary>
         public void Dispose()
         {
@@ -123,11 +125,16 @@ namespace Resto.Front.Api.DallaTra
                 thread.Start();
                 // Blocks until Startup has fired.
                 uiThreadStartedSignal.WaitOne();
+                uiDispatcherStarted = true;
             }
         }
 
         private static void ShutdownUiDispatcher()
         {
+            // Nothing to shut down when registration failed before the UI thread started, or when
+            // the application belongs to the host.
+            if (!uiDispatcherStarted)
+                return;
             // Queues the shutdown on the UI thread without waiting for it.
             Application.Current.Dispatcher.BeginInvokeShutdown(DispatcherPriority.Normal);
         }

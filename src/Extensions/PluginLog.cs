@@ -84,9 +84,9 @@ namespace Resto.Front.Api.DallaTra.Extensions
             [CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0,
             [CallerFilePath] string filename = "")
         {
-            // The error text appears twice: "x" with no data gives "x: ERROR: x:".
+            // "x" with no data gives "ERROR: x:".
             LogMessage(BaseMessage(functionName, lineNumber, filename),
-                errorText + ": ERROR: " + errorText + ":" + Serialize(data), log.Error);
+                "ERROR: " + errorText + ":" + Serialize(data), log.Error);
         }
 
         private static string Serialize(object data)
