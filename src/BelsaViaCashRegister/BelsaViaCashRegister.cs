@@ -329,9 +329,9 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                     _log.DebugWarn("This product had emptied or null Sum. Skipped.");
                     continue;
                 }
-                // An empty TaxId throws and aborts the whole cheque after the fiscal operation has
-                // already been opened; nothing here ends that operation.
-                if (String.IsNullOrEmpty(sale.TaxId))
+                // An empty TaxId, or one that is not a number, throws and aborts the whole cheque
+                // after the fiscal operation has already been opened; nothing here ends that operation.
+                if (!int.TryParse(sale.TaxId, out var saleTaxId))
                 {
                     _log.DebugError($"TaxId not configured for position {sale.Name}");
                     throw new DeviceException(Resource.UnknownTaxRateString, sale.Name);
@@ -341,11 +341,6 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                     // The Ukraine-specific data is printed before the price check below, so it
                     // still goes out for a sale whose Price later turns out to be null or zero.
                     PluginUkraineChequeSaleDataHelpers.PrintSaleData((dynamic)FP, sale, ChequeTaskOrderId, sales);
-                }
-                // A TaxId that is not a number is an unknown tax rate as well.
-                if (!int.TryParse(sale.TaxId, out var saleTaxId))
-                {
-                    throw new DeviceException(Resource.UnknownTaxRateString, sale.Name);
                 }
                 GetDiscounts(sale, out var discountSum, out var discountPercent);
                 // The price check comes after the discount lookup, so discounts are computed even
