@@ -43,7 +43,7 @@ namespace Resto.Front.Api.DallaTra
         /// </summary>
         public DeviceCustomEnumSetting DeviceConnectionChoiceSetting => this.GetSetting<DeviceCustomEnumSetting>(nameof(DeviceConnectionChoiceSetting));
         /// <summary>
-        /// Finds DefaultPrintGuestName, whose Name is "PrintCashierName".
+        /// Finds DefaultPrintCashierName, whose Name is "PrintCashierName".
         /// </summary>
         public DeviceBooleanSetting PrintCashierName => this.GetSetting<DeviceBooleanSetting>(nameof(PrintCashierName));
         public DeviceNumberSetting ComPortSetting => this.GetSetting<DeviceNumberSetting>(nameof(ComPortSetting));
@@ -70,10 +70,10 @@ namespace Resto.Front.Api.DallaTra
         /// <summary>
         /// Печать имени кассира.
         /// </summary>
-        public static readonly DeviceBooleanSetting DefaultPrintGuestName = new DeviceBooleanSetting
+        public static readonly DeviceBooleanSetting DefaultPrintCashierName = new DeviceBooleanSetting
         {
             Name = "PrintCashierName",
-            Label = Resource.PrintСashiername,
+            Label = Resource.PrintCashierName,
             Value = true,
         };
 

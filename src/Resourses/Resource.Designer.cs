@@ -354,9 +354,9 @@ namespace Resto.Front.Api.DallaTra.Resourses {
         /// <summary>
         ///   Looks up a localized string similar to Сashier: {0}.
         /// </summary>
-        internal static string PrintСashiername {
+        internal static string PrintCashierName {
             get {
-                return ResourceManager.GetString("PrintСashiername", resourceCulture);
+                return ResourceManager.GetString("PrintCashierName", resourceCulture);
             }
         }
         
