@@ -27,13 +27,13 @@ namespace Resto.Front.Api.DallaTra.Helpers
                     break;
                 // A compound item gives its primary part, then its secondary part when present.
                 case IOrderCompoundItem compoundItem:
-                    yield return CreateModBePrimaryItem(compoundItem);
+                    yield return CreateCompoundPrimaryItem(compoundItem);
                     // Without a secondary component only one item is returned.
                     if (compoundItem.SecondaryComponent == null) yield break;
-                    yield return CreateModBeCompoundSecondaryItem(compoundItem);
+                    yield return CreateCompoundSecondaryItem(compoundItem);
                     break;
                 case IOrderServiceItem serviceItem:
-                    yield return CreateModBeServiceItem(serviceItem);
+                    yield return CreateServiceItem(serviceItem);
                     break;
                 default:
                     // Any other root item type stops the whole enumeration.
@@ -52,7 +52,7 @@ namespace Resto.Front.Api.DallaTra.Helpers
             return CreateItem(productItem.Product.Id, mod);
         }
 
-        private static Item CreateModBePrimaryItem(IOrderCompoundItem compoundItem)
+        private static Item CreateCompoundPrimaryItem(IOrderCompoundItem compoundItem)
         {
             var primaryComponent = compoundItem.PrimaryComponent;
 
@@ -65,7 +65,7 @@ namespace Resto.Front.Api.DallaTra.Helpers
             return CreateItem(primaryComponent.Product.Id, mod);
         }
 
-        private static Item CreateModBeCompoundSecondaryItem(IOrderCompoundItem compoundItem)
+        private static Item CreateCompoundSecondaryItem(IOrderCompoundItem compoundItem)
         {
             var compoundItemSecondaryComponent = compoundItem.SecondaryComponent;
             // The secondary part gets its own marked modifiers but never the common ones.
@@ -80,7 +80,7 @@ namespace Resto.Front.Api.DallaTra.Helpers
         /// <summary>
         /// Service items use their own id and never carry modifiers.
         /// </summary>
-        private static Item CreateModBeServiceItem(IOrderServiceItem serviceItem) =>
+        private static Item CreateServiceItem(IOrderServiceItem serviceItem) =>
             CreateItem(serviceItem.Id, new List<Modifier>());
 
         private static IEnumerable<Modifier> CreateModifier(IOrderModifierItem mod)

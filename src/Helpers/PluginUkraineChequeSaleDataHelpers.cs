@@ -60,8 +60,8 @@ namespace Resto.Front.Api.DallaTra.Helpers
         {
             _log.StartMethod();
             
-            // FirstOrDefault yields null when no order item has this product, so the ProductId
-            // check below would then throw.
+            // Item is a struct: when no order item has this product, FirstOrDefault yields an
+            // empty Item, which the ProductId check below skips.
             Item currentItem = GetCurrentItemWithModifiers(ChequeTaskOrderId, SaleProductId);
 
             // Items without modifiers have no excise barcodes to look up.
@@ -92,7 +92,7 @@ namespace Resto.Front.Api.DallaTra.Helpers
         private static List<string> GetBarcodes(List<ChequeSale> chequeSales, Item currentItem)
         {
             return currentItem.Modifiers
-                .Join(chequeSales, modifiers => modifiers.ProductId, item => item.ProductId, (modifiers, item) => item.CommodityMark)
+                .Join(chequeSales, modifier => modifier.ProductId, sale => sale.ProductId, (modifier, sale) => sale.CommodityMark)
                 .Where(x => x != null)
                 .Distinct()
                 .ToList();
