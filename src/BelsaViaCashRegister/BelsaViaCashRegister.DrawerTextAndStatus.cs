@@ -24,8 +24,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister {
             CheckStarted();
             // Late-bound through the dynamic binder, so a missing openCashDrawer member fails only
             // at run time.
-            dynamic obj = FP;
-            obj.openCashDrawer();
+            FP.openCashDrawer();
             PluginContext.Log.InfoFormat($@"{MethodBase.GetCurrentMethod().Name} :: {{0}} ({{1}}). Drawer is open.", DeviceName, deviceId);
             PluginHelpers.Debug(PluginContext.Log, MethodBase.GetCurrentMethod().Name + " :: finished.");
         }
@@ -103,11 +102,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister {
                                 ExecuteCommand(() => { return FP.printText(lineText); });
                                 break;
                             case "logo":
-                                var logoText = lineText;
-                                // As with barcode, the resolved value is not used; the inner text is
-                                // printed.
-                                if (!tagAttributes.TryGetValue("data", out logoText))
-                                    logoText = lineText;
+                                // The inner text is printed; the logo's data is not text.
                                 ExecuteCommand(() => { return FP.printText(lineText); });
                                 break;
                             // Any unknown tag falls through here, so its inner text is printed and the

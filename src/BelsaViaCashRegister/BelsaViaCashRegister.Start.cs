@@ -82,7 +82,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
             int.TryParse(belsaViaSettings.BelsaViaCOMBaudRate.Values?.Where(x => x.IsDefault).FirstOrDefault()?.Name, out BaudRate);
             // With no default entry the "100" fallback is parsed, giving Protocol = 100.
             int.TryParse(belsaViaSettings.BelsaViaProtocols.Values?.Where(x => x.IsDefault).FirstOrDefault()?.Name ?? "100", out Protocol); //если протокол в настройках не выбран, то назначаем протоколу ККМ АРМАТА значение по умолчанию, равное 100 
-            IsCom = belsaViaSettings.DeviceConnectionChoiceSetting.Values?.Where(x => x.IsDefault).FirstOrDefault()?.Name == @"COM" ? true : false;
+            IsCom = belsaViaSettings.DeviceConnectionChoiceSetting.Values?.Where(x => x.IsDefault).FirstOrDefault()?.Name == @"COM";
             ComPort = (@"COM" + belsaViaSettings.ComPortSetting.Value);
             IpAddress = belsaViaSettings.BelsaViaIPAddress.Value;
             // A missing IP port becomes 0.

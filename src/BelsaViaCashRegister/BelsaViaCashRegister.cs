@@ -139,7 +139,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                 {                    
                     ExecuteCommand(() =>
                     {
-                        return ((dynamic)FP).printText(line);
+                        return FP.printText(line);
                     });
                     _log.DebugInfo($"Line added: {line}");
                 }
@@ -152,7 +152,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
             _log.StartMethod();
             ExecuteCommand(() =>
                 {
-                    return ((dynamic)FP).printText(data);
+                    return FP.printText(data);
                 });
            
             _log.FinishMethod($"Line added: {data}");
@@ -209,7 +209,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                             deviceId));
                         NonFiscalCommand(() =>
                         {
-                            return ((dynamic)FP).printDuplicateReceipt();
+                            return FP.printDuplicateReceipt();
                         });
                         break;
                     }
@@ -236,7 +236,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                         {
                             NonFiscalCommand(() =>
                             {
-                                return ((dynamic) FP).printPeriodicReport(dataForReport.Item1, dataForReport.Item2, dataForReport.Item3);
+                                return FP.printPeriodicReport(dataForReport.Item1, dataForReport.Item2, dataForReport.Item3);
                             });
 
                             result = new DirectIoResult
@@ -340,7 +340,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                 {
                     // The Ukraine-specific data is printed before the price check below, so it
                     // still goes out for a sale whose Price later turns out to be null or zero.
-                    PluginUkraineChequeSaleDataHelpers.PrintSaleData((dynamic)FP, sale, ChequeTaskOrderId, sales);
+                    PluginUkraineChequeSaleDataHelpers.PrintSaleData(FP, sale, ChequeTaskOrderId, sales);
                 }
                 GetDiscounts(sale, out var discountSum, out var discountPercent);
                 // The price check comes after the discount lookup, so discounts are computed even
@@ -355,7 +355,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
                 {
                     // Amount is read with .Value, so a sale with a price but no Amount throws
                     // InvalidOperationException at this point.
-                    return ((dynamic)FP).printRecItem(sale.Name, (double)sale.Price.Value, (double)sale.Amount.Value, saleTaxId, discountSum, discountPercent);
+                    return FP.printRecItem(sale.Name, (double)sale.Price.Value, (double)sale.Amount.Value, saleTaxId, discountSum, discountPercent);
                 });
             }
             _log.FinishMethod();
