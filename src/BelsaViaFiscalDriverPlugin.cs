@@ -25,7 +25,7 @@ namespace Resto.Front.Api.DallaTra
         {
             // Runs first so that resource lookups in the factory and on the UI thread started
             // below use the terminal culture.
-            ReinitializeCultureSubscribe();
+            ReinitializeCulture();
             this.subscriptions = new List<IDisposable>();
 
             var factory = new BelsaViaFactory();
@@ -36,7 +36,7 @@ namespace Resto.Front.Api.DallaTra
 
                 // Each culture change from the terminal is applied again to the current and
                 // default thread cultures.
-                this.subscriptions.Add(PluginContext.Notifications.CurrentCultureChanged.Subscribe(xc => ReinitializeCultureSubscribe(xc.Item1, xc.Item2)));
+                this.subscriptions.Add(PluginContext.Notifications.CurrentCultureChanged.Subscribe(cultures => ReinitializeCulture(cultures.Item1, cultures.Item2)));
 
                 InitializeUiDispatcher();
             }
@@ -72,7 +72,7 @@ namespace Resto.Front.Api.DallaTra
             ShutdownUiDispatcher();
         }
 
-        private void ReinitializeCultureSubscribe(CultureInfo culture = null, CultureInfo uiCulture = null)
+        private void ReinitializeCulture(CultureInfo culture = null, CultureInfo uiCulture = null)
         {
             // When called without arguments, the cultures are read from the host terminal
             // settings.

@@ -22,14 +22,14 @@ namespace Resto.Front.Api.DallaTra.Helpers
         /// reference loops are skipped rather than thrown.
         /// </summary>
         internal static void Debug(this ILog log, Object data, 
-            [CallerMemberName] string ClassName = "",
-            [CallerLineNumber] long LineNumber = 0, 
+            [CallerMemberName] string memberName = "",
+            [CallerLineNumber] long lineNumber = 0, 
             [CallerFilePath] string filename = "")
         {
             // Serialization runs even when DebugMode is false, since the check happens only in the
             // text overload.
-            var html = JsonConvert.SerializeObject(data, jsonSerializerSettings);
-            Debug(log,$"{ClassName} (file:{System.IO.Path.GetFileName(filename)} , line {LineNumber}) ::\n{html}");
+            var json = JsonConvert.SerializeObject(data, jsonSerializerSettings);
+            Debug(log,$"{memberName} (file:{System.IO.Path.GetFileName(filename)} , line {lineNumber}) ::\n{json}");
                 
         }
         

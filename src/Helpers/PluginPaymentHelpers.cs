@@ -67,7 +67,7 @@ namespace Resto.Front.Api.DallaTra.Helpers
         private static PaymentCard GetExpirenzaPaymentCard(decimal sum, string data)
         {
             _log.StartMethod();
-            var dict = GetPaymentCardItemAdditionalData(XElement.Parse(data));
+            var dict = GetSlipValuesByLabel(XElement.Parse(data));
             var paymentCard = GetPayment(sum, dict);
             _log.FinishMethod("paymentCard", paymentCard);
             return paymentCard;
@@ -87,12 +87,12 @@ namespace Resto.Front.Api.DallaTra.Helpers
         private static PaymentCard GetPayment(decimal sum, Dictionary<string, string> paymentDetails)
         {
             _log.StartMethod();
-            var com = TryGetValue(GetValueFromRawData(paymentDetails, "CommissionAmount"));
+            var commission = ParseCommission(GetValueFromRawData(paymentDetails, "CommissionAmount"));
             var paymentCard = new PaymentCard(
                 sum,
                 GetValueFromRawData(paymentDetails, "AcquirerId"),
                 GetValueFromRawData(paymentDetails, "TerminalId"),
-                com,
+                commission,
                 GetValueFromRawData(paymentDetails, "OperationName"),
                 GetValueFromRawData(paymentDetails, "CardNumber"),
                 GetValueFromRawData(paymentDetails, "PaymentSystem"),
@@ -106,10 +106,10 @@ namespace Resto.Front.Api.DallaTra.Helpers
         /// Keeps digits and dots only, a comma separator read as a dot, so "12.50 UAH" and "12,50"
         /// give 12.5. Unparseable text gives 0.
         /// </summary>
-        private static double TryGetValue(string com)
+        private static double ParseCommission(string commission)
         {
             var digits = new List<char>();
-            digits.AddRange(com.Replace(',', '.').Where(c => char.IsDigit(c) || c == '.'));
+            digits.AddRange(commission.Replace(',', '.').Where(c => char.IsDigit(c) || c == '.'));
             var digit = new string(digits.ToArray());
             // A label such as "комісія: 5 грн." leaves "5." whose trailing dot is removed before
             // parsing.
@@ -142,7 +142,7 @@ namespace Resto.Front.Api.DallaTra.Helpers
             return string.Empty;
         }
 
-        private static Dictionary<string, string> GetPaymentCardItemAdditionalData(XElement receiptSlip)
+        private static Dictionary<string, string> GetSlipValuesByLabel(XElement receiptSlip)
         {
             _log.StartMethod();
             if (receiptSlip == null)
