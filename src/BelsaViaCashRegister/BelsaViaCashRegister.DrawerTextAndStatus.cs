@@ -13,8 +13,6 @@ using System.Globalization;
 using System.Reflection;
 using System.Text.RegularExpressions;
 
-#region BelsaViaCashRegister Правки
-
 namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister {
     sealed partial class BelsaViaCashRegister : ICashRegister {
         #region Public methods
@@ -223,5 +221,3 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister {
         #endregion
     }
 }
-
-#endregion BelsaViaCashRegister Правки

@@ -22,7 +22,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
     {
         #region Methods
 
-        #region AddTotals
+        #region PrintTotals
         /// <summary>
         /// Prints the tender lines of a receipt. Order matters: cash totals first, then the
         /// prepayment as a subtotal adjustment, then card totals. With no card payments the method
@@ -51,11 +51,9 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
             }
             foreach (var cardPayment in chequeTask.CardPayments)
             {
-                #pragma warning disable S2234 // Parameters to 'getattr' commands should be in the same order as the called function's parameters
                 // A PaymentRegisterId that is missing or not an integer falls back to payment type
                 // 1. Cash lines above always use type 0.
                 var paymentTypeNumber = int.TryParse(cardPayment.PaymentRegisterId, out var value) ? value : 1;
-                #pragma warning restore S2234 // Parameters to 'getattr' commands should be in the same order as the called function's parameters
                 // Cards listed in the BankCardWithDetails setting print a detailed card total. All
                 // other cards print a plain total under their register payment type.
                 if (IsCardInfoRequired(cardPayment.Name))
@@ -82,7 +80,7 @@ namespace Resto.Front.Api.DallaTra.BelsaViaCashRegister
             }
             _log.FinishMethod();
         }
-        # endregion AddTotals
+        #endregion PrintTotals
 
         #region DoPrepayment
         /// <summary>
